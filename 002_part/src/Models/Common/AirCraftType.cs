@@ -1,0 +1,7 @@
+namespace ZenbeDex.Models
+{
+    public enum FlightType
+    {
+        F650
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZenbeDex.Models
+{
+    public enum FlightsOptions
+    {
+        Add,
+
+        Edit
+    }
+}

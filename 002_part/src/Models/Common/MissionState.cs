@@ -1,0 +1,11 @@
+namespace ZenbeDex.Models
+{
+    public enum MissionState
+    {
+        Free,
+
+        RequestStop,
+
+        Executing
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZenbeDex.Models
+{
+    public enum FlightStatus : byte
+    {
+        Low_battery = 0x10
+    }
+}
