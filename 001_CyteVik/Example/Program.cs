@@ -26,7 +26,9 @@ namespace CyteVik.Example
             int.TryParse(CfgOperation.ReadSetting("Example", "LastReading"), out int start);
 
             var label = new Label { Dock = DockStyle.Fill, Font = new System.Drawing.Font("Arial", 24) };
-            label.DataBindings.Add("Text", model, nameof(CounterModel.Reading));
+            var binding = label.DataBindings.Add("Text", model, nameof(CounterModel.Reading));
+            // Mono's Binding does not listen to INotifyPropertyChanged: read the value again when it is raised (on the form's thread)
+            model.PropertyChanged += (s, e) => binding.ReadValue();
             var form = new Form { Text = "CyteVik example", Width = 320, Height = 160 };
             form.Controls.Add(label);
             form.FormClosing += (s, e) => CfgOperation.WriteSetting("Example", "LastReading", model.Reading.ToString());
