@@ -1,5 +1,7 @@
 using CyteVik;
 using CyteVik.Utils;
+using CustomQueue = CyteVik.CustomQueue;
+using LogUtil = CyteVik.LogUtil;
 using System;
 using System.Drawing;
 using System.IO;

@@ -1,16 +1,13 @@
 using MaterialDesignThemes.Wpf;
-using ZenbeDex.Flight;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ZenbeDex.ViewModels;
-using static CyteVik.FileOperation.FILEINI;
 using CyteVik.FileOperation;
 using ZenbeDex.Models;
 using System.Windows.Navigation;
-using ZenbeDex.Services;
 
 namespace ZenbeDex.Views
 {

@@ -1,4 +1,3 @@
-using ZenbeDex.Flight;
 using ZenbeDex.Models;
 using ZenbeDex.ViewModels;
 using System.Windows;

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using ZenbeDex.ViewModels;
 
 namespace ZenbeDex.Views.Controls
 {
@@ -11,6 +12,7 @@ namespace ZenbeDex.Views.Controls
         public NetSettingsDialog()
         {
             InitializeComponent();
+            Loaded += (sender, e) => (DataContext as NetSettingsViewModel).UserControl_Loaded(sender, e);
         }
     }
 }
