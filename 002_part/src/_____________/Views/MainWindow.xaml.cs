@@ -39,6 +39,9 @@ namespace ZenbeDex.Views
         {
             _viewmodel = new MainWindowViewModel();
             DataContext = _viewmodel;
+            Closing += _viewmodel.Closing;
+            RunLogPanel.MouseWheel += _viewmodel.RunLogBlock_MouseWheel;
+            RunLogPanel.SizeChanged += _viewmodel.RunLogBlock_SizeChanged;
 
             if(CfgOperation.ReadSetting("Settings", "Theme") == "DarkTheme")
             {

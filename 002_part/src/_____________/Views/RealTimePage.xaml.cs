@@ -2,6 +2,7 @@ using ZenbeDex.Models;
 using ZenbeDex.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace ZenbeDex.Views
 {
@@ -13,6 +14,7 @@ namespace ZenbeDex.Views
         public RealTimePage()
         {
             InitializeComponent();
+            txt_clamp.KeyUp += (sender, e) => { if (e.Key == Key.Enter) (DataContext as RealTimeViewModel).Clamp(sender, e); };
         }
     }
 }

@@ -869,6 +869,7 @@ namespace ZenbeDex.ViewModels
             {
                 return;
             }
+            RunLogSkipLines = Math.Min(RunLogSkipLines + RunLogPageLines, Math.Max(0, RunLogs.Count - RunLogPageLines));
         }
         private void RunLogPrevPage(object obj)
         {
@@ -876,6 +877,7 @@ namespace ZenbeDex.ViewModels
             {
                 return;
             }
+            RunLogSkipLines = Math.Max(0, RunLogSkipLines - RunLogPageLines);
         }
         private void RunLogOutput(object sender, string e)
         {
