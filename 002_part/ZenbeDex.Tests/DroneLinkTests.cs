@@ -1,0 +1,165 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+using ZenbeDex.Models;
+using ZenbeDex.ViewModels;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZenbeDex.Tests
+{
+    /// <summary>
+    /// Runs the gtrms stand-in beside the test assembly through the program's own classes.
+    /// Drones 192.168.1.1 and 192.168.1.2 answer; any other address times out. Nothing leaves loopback.
+    /// </summary>
+    public class DroneLinkFixture : IDisposable
+    {
+        public DroneLinkFixture()
+        {
+            Environment.SetEnvironmentVariable("GTRMS_DRONES", "192.168.1.1,192.168.1.2");
+            Gtrms_Interaction.RunPythonInteraction();
+            Assert.True(Wait(() => Process.GetProcessesByName("gtrms_Interaction").Any(), 10000));
+            Thread.Sleep(300);
+        }
+
+        public static bool Wait(Func<bool> condition, int ms)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > ms)
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        public void Dispose()
+        {
+            Gtrms_Interaction.Close();
+        }
+    }
+
+    public class DroneLinkTests : IClassFixture<DroneLinkFixture>
+    {
+        private static FlightModel Flight(string ip)
+        {
+            var flight = new FlightModel(ip) { Name = "飞行器" + ip.Split('.').Last() };
+            Gtrms_Interaction.AddFlight(flight);
+            return flight;
+        }
+
+        [Fact]
+        public async Task WaitableCommandSucceedsAndReadsAnswerWhatWasSet()
+        {
+            var flight = Flight("192.168.1.1");
+            Assert.Equal("f1", flight.CodeName);
+            Assert.Equal(1, await flight.Take_off(100));
+            Assert.Equal(1, await flight.Read_alt());
+            Assert.Equal(100, Gtrms_Interaction.ReplyPayload.Param1);
+            Assert.Equal(1, await flight.Move_dir("above", 30));
+            Assert.Equal(1, await flight.Read_alt());
+            Assert.Equal(130, Gtrms_Interaction.ReplyPayload.Param1);
+
+            Assert.Equal(1, await flight.Write_band(2, 40));
+            Assert.Equal(1, await flight.Read_band());
+            Assert.Equal(2, flight.Band);
+            Assert.Equal(40, flight.Channel);
+        }
+
+        [Fact]
+        public async Task FailedTimeoutAndBusyAnswersMapToResults()
+        {
+            var flight = Flight("192.168.1.2");
+            Assert.Equal(0, await flight.Read_qr());
+            Assert.Equal(0, await Gtrms_Interaction.WriteLineAsync("no_such_command(f2, True)"));
+            Assert.Equal(-1, await flight.Move_dir("sideways", 10));
+
+            var lost = Flight("192.168.1.9");
+            var pending = lost.Arm();
+            Assert.True(DroneLinkFixture.Wait(() => !Gtrms_Interaction.CanWrite(), 2000));
+            Assert.Equal(-2, await flight.Arm());
+            Assert.Equal(-3, await pending);
+            Assert.Equal(1, await flight.Arm());
+        }
+
+        [Fact]
+        public async Task DebugModeCommandWritesRunLogAndResult()
+        {
+            GlobalProjectConfig.SelectedFlight = Flight("192.168.1.1");
+            var log = "";
+            EventHandler<string> output = (sender, line) => log += line;
+            RealTimeViewModel.RunLogOutput += output;
+            try
+            {
+                var viewModel = new RealTimeViewModel();
+                viewModel.TakeoffFlightCommand.Execute("120");
+                Assert.True(DroneLinkFixture.Wait(() => log.EndsWith("\n"), 5000));
+                Assert.Matches(@"^\d\d:\d\d:\d\d:\d{3} take_off\(f1, 120\) -> 完成\n$", log);
+                Assert.Equal(1, await GlobalProjectConfig.SelectedFlight.Read_alt());
+                Assert.Equal(120, Gtrms_Interaction.ReplyPayload.Param1);
+
+                log = "";
+                viewModel.FrontCommand.Execute("");
+                Assert.True(DroneLinkFixture.Wait(() => log.EndsWith("\n"), 5000));
+                Assert.Contains("move_dir(f1, \"front\", 0) -> 完成", log);
+            }
+            finally
+            {
+                RealTimeViewModel.RunLogOutput -= output;
+                GlobalProjectConfig.SelectedFlight = null;
+            }
+        }
+
+        [Fact]
+        public async Task ReleasePythonStopsTheInterpreterAndANewOneStarts()
+        {
+            var before = Process.GetProcessesByName("gtrms_Interaction").Single().Id;
+            Gtrms_Interaction.ReleasePython();
+            Assert.True(DroneLinkFixture.Wait(() => Process.GetProcessesByName("gtrms_Interaction").Any(p => p.Id != before), 10000));
+            Thread.Sleep(300);
+            Assert.True(Gtrms_Interaction.CanWrite());
+            Assert.Equal(1, await Flight("192.168.1.1").Land());
+        }
+    }
+
+    public class StatusTests
+    {
+        [Fact]
+        public void StatusActivationAndHeartbeatTimeout()
+        {
+            Environment.SetEnvironmentVariable("GTRMS_DRONES", "192.168.1.1,192.168.1.2");
+            var sock = new Gtrms_Sock();
+            var flight = new FlightModel("192.168.1.2") { Name = "飞行器2" };
+            try
+            {
+                sock.ConnectSocket();
+                Gtrms_python.RunPythonInteraction();
+                flight.Connect();
+                Assert.True(DroneLinkFixture.Wait(() => flight.Connected && flight.UavCheckInfo != "", 10000));
+                Assert.Equal(90, flight.Battery);
+                Assert.Equal("READY_FLY", flight.UavCheck);
+                Assert.Equal("自检通过", flight.UavCheckInfo);
+                Assert.False(flight.Activated);
+
+                flight.Activate(2);
+                Assert.True(DroneLinkFixture.Wait(() => flight.Activated, 5000));
+
+                Gtrms_python.Close();
+                Assert.True(DroneLinkFixture.Wait(() => !Process.GetProcessesByName("gtrms_python").Any(), 5000));
+                Assert.True(flight.Connected);
+                Assert.True(DroneLinkFixture.Wait(() => !flight.Connected, 8000));
+                Assert.Equal("", flight.UavCheckInfo);
+            }
+            finally
+            {
+                flight.Close();
+                sock.Close();
+                Gtrms_python.Close();
+            }
+        }
+    }
+}
