@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds everything and runs every test. Needs: dotnet, mono, xvfb-run (see README).
+# Builds everything and runs every test. Needs: dotnet, gcc, node and npm, mono, xvfb-run (see README).
 set -euo pipefail
 cd "$(dirname "$0")"
 # the gtrms stand-in: one source, three names (copied beside the program's exe and the test assembly by the build)
@@ -7,6 +7,8 @@ mkdir -p stubs/gtrms/bin
 gcc -O2 -Wall -o stubs/gtrms/bin/gtrms_Interaction.exe stubs/gtrms/gtrms.c
 cp stubs/gtrms/bin/gtrms_Interaction.exe stubs/gtrms/bin/gtrms_python.exe
 cp stubs/gtrms/bin/gtrms_Interaction.exe stubs/gtrms/bin/gtrms_ota
+# Blockly for the programming-mode page, from npm (node_modules is never committed)
+npm ci --prefix 002_part/src/_____________/GoogleBlockly --no-audit --no-fund
 dotnet build 001_CyteVik/Example/Example.csproj -nologo -v q
 dotnet build 001_CyteVik/CyteVik.Tests/CyteVik.Tests.csproj -nologo -v q
 dotnet build 002_part/src/ZenbeDex.csproj -nologo -v q
@@ -15,6 +17,7 @@ dotnet build 002_part/ZenbeDex.Tests/ZenbeDex.Tests.csproj -nologo -v q
 # AppDomain.CurrentDomain.BaseDirectory is the test folder with its trailing separator, as for the program
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48"
 for tests in 001_CyteVik/CyteVik.Tests/bin/Debug/net48/CyteVik.Tests.dll 002_part/ZenbeDex.Tests/bin/Debug/net48/ZenbeDex.Tests.dll; do
-  cp -n "$runner"/* "$(dirname "$tests")/"
+  cp "$runner"/* "$(dirname "$tests")/"
   xvfb-run -a mono "$(dirname "$tests")/xunit.console.exe" "$tests" -noshadow -noappdomain
 done
+node --test 002_part/src/_____________/GoogleBlockly/tests/
