@@ -132,5 +132,7 @@ function stopBlocks() {
 }
 
 if (typeof document !== 'undefined' && document.getElementById('blocklyDiv')) {
-  workspace = Blockly.inject('blocklyDiv', { toolbox: toolbox(), theme: LightTheme, trashcan: true, zoom: { controls: true, wheel: true } });
+  workspace = Blockly.inject('blocklyDiv', {
+    toolbox: toolbox(), theme: LightTheme, media: 'node_modules/blockly/media/', trashcan: true, zoom: { controls: true, wheel: true }
+  });
 }
