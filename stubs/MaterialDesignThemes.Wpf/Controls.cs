@@ -44,9 +44,11 @@ namespace MaterialDesignThemes.Wpf
 
         private static DialogHost Find(object identifier)
         {
+            DialogHost[] hosts;
             lock (_loaded)
-                return _loaded.FirstOrDefault(host => host.Dispatcher.Invoke(() => Equals(host.Identifier, identifier)))
-                    ?? throw new System.InvalidOperationException("No loaded DialogHost has the Identifier " + identifier);
+                hosts = _loaded.ToArray();
+            return hosts.FirstOrDefault(host => host.Dispatcher.Invoke(() => Equals(host.Identifier, identifier)))
+                ?? throw new System.InvalidOperationException("No loaded DialogHost has the Identifier " + identifier);
         }
 
         public static Task<object> Show(object content, object dialogIdentifier)
