@@ -129,6 +129,31 @@ namespace ZenbeDex.Tests
     public class StatusTests
     {
         [Fact]
+        public void StatusTextRulesAndIpRefusal()
+        {
+            Assert.Equal("无效的IP地址", Assert.Throws<Exception>(() => new FlightModel("192.168.1")).Message);
+            Assert.Equal("无效的IP地址", Assert.Throws<Exception>(() => new FlightModel("192.168.x.1")).Message);
+
+            var flight = new FlightModel("10.0.3.7") { Name = "飞行器7" };
+            Assert.Equal(3007, flight.UavID);
+            flight.Connect();
+            try
+            {
+                CyteVik.CustomQueue.WaitToReceiveQueue.Enqueue(flight.Ip, "10.0.3.7,battery:30,uavCheck:BARO_FAIL");
+                Assert.True(DroneLinkFixture.Wait(() => flight.UavCheckInfo == "气压异常", 5000));
+                Assert.Equal(30, flight.Battery);
+                Assert.True(flight.Activated);
+                CyteVik.CustomQueue.WaitToReceiveQueue.Enqueue(flight.Ip, "10.0.3.7,battery:30,uavCheck:READY_FLY,high temperature warning");
+                Assert.True(DroneLinkFixture.Wait(() => flight.UavCheckInfo == "高温", 5000));
+                Assert.True(flight.HighTemperature);
+            }
+            finally
+            {
+                flight.Close();
+            }
+        }
+
+        [Fact]
         public void StatusActivationAndHeartbeatTimeout()
         {
             Environment.SetEnvironmentVariable("GTRMS_DRONES", "192.168.1.1,192.168.1.2");
