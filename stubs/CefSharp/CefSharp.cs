@@ -9,7 +9,7 @@ namespace CefSharp
 {
     public enum LogSeverity { Disable }
 
-    public enum CefState { Default, Enabled, Disabled }
+    public enum CefState { Disabled }
 
     public class BindingOptions
     {
@@ -57,7 +57,6 @@ namespace CefSharp
 
     public class JavascriptResponse
     {
-        public bool Success { get; set; }
         public object Result { get; set; }
     }
 
@@ -86,11 +85,9 @@ namespace CefSharp.Wpf
     {
         public ChromiumWebBrowser(string address)
         {
-            Address = address;
             Loaded += (s, e) => FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs());
         }
 
-        public string Address { get; }
         public BrowserSettings BrowserSettings { get; } = new BrowserSettings();
         public JavascriptObjectRepository JavascriptObjectRepository { get; } = new JavascriptObjectRepository();
         public bool CanExecuteJavascriptInMainFrame => false;
