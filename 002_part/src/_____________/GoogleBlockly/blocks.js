@@ -21,7 +21,8 @@ var ON_OFF = [['开', '1'], ['关', '0']];
 /**
  * One entry a block: type, label, C# method (camelCase as CefSharp names it), Python function, colour, arguments.
  * An argument is [NAME, label, kind, default]: kind 'number' is a value input, 'text' a text field,
- * an array a dropdown. read: a value block. py(flight, args): Python where it differs from py(flight, args...).
+ * an array a dropdown. read: a value block. raw: its fields go into the Python unquoted.
+ * py(flight, args): the Python where it is not type(flight, args...).
  */
 var DRONE_BLOCKS = [
   { type: 'arm', label: '解锁', method: 'arm', colour: 20 },
@@ -101,15 +102,15 @@ function defineDroneBlock(spec) {
     }
   };
 
-  // the block's arguments in order: numbers as code, fields quoted unless raw
-  function argsOf(block, generator, order, quote) {
+  // the block's arguments in order: numbers as code, fields quoted unless left raw
+  function argsOf(block, generator, order, raw) {
     var values = {};
     (spec.args || []).forEach(function (arg) {
       if (arg[2] === 'number') {
         values[arg[0]] = generator.valueToCode(block, arg[0], order) || '0';
       } else {
         var value = block.getFieldValue(arg[0]);
-        values[arg[0]] = spec.raw ? value : quote(value);
+        values[arg[0]] = raw ? value : JSON.stringify(value);
       }
     });
     return values;
@@ -117,14 +118,13 @@ function defineDroneBlock(spec) {
 
   python.pythonGenerator.forBlock[spec.type] = function (block, generator) {
     var flight = block.getFieldValue('FLIGHT');
-    var a = argsOf(block, generator, python.Order.NONE, JSON.stringify);
+    var a = argsOf(block, generator, python.Order.NONE, spec.raw);
     var code = spec.py ? spec.py(flight, a) : spec.type + '(' + [flight].concat(Object.values(a)).join(', ') + ')';
     return spec.read ? [code, python.Order.FUNCTION_CALL] : code + '\n';
   };
 
   javascript.javascriptGenerator.forBlock[spec.type] = function (block, generator) {
-    var a = argsOf(block, generator, javascript.Order.NONE, JSON.stringify);
-    if (spec.raw) Object.keys(a).forEach(function (k) { a[k] = JSON.stringify(a[k]); });
+    var a = argsOf(block, generator, javascript.Order.NONE, false);
     var call = 'await CSharp.' + spec.method + '(' + [JSON.stringify(block.getFieldValue('FLIGHT'))].concat(Object.values(a)).join(', ') + ')';
     return spec.read ? ['(' + call + ')', javascript.Order.AWAIT] : call + ';\n';
   };
