@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using CyteVik.CustomQueue;
@@ -37,6 +38,7 @@ namespace CyteVik.Tests
             WaitToReceiveQueue.Enqueue("192.168.1.2", "b");
             Assert.Equal("b", WaitToReceiveQueue.Dequeue("192.168.1.2"));
             Assert.Equal("a", WaitToReceiveQueue.Dequeue("192.168.1.1"));
+            Assert.Null(WaitToReceiveQueue.Dequeue("192.168.1.1"));
 
             var reader = Task.Run(() => WaitToReceiveQueue.WaitOneDequeue("192.168.1.1"));
             Assert.False(reader.Wait(200));
@@ -44,6 +46,40 @@ namespace CyteVik.Tests
             Assert.True(reader.Wait(2000));
             WaitToReceiveQueue.Remove("192.168.1.1");
             WaitToReceiveQueue.Remove("192.168.1.2");
+        }
+
+        [Fact]
+        public void WaitToReceiveQueueLosesNoWakeUpBetweenProducerAndConsumer()
+        {
+            // pairs of items, the second sent a little later each time, so that it meets the reader at every point
+            // of taking the first; each pair must arrive within a second
+            int sent = 0, received = 0;
+            var reading = true;
+            var consumer = Task.Run(() =>
+            {
+                while (reading)
+                {
+                    WaitToReceiveQueue.WaitOneDequeue("drone");
+                    var msgInfo = WaitToReceiveQueue.Dequeue("drone");
+                    if (msgInfo == null)
+                        continue;
+                    Interlocked.Increment(ref received);
+                }
+            });
+            var run = Stopwatch.StartNew();
+            for (int spin = 0; run.ElapsedMilliseconds < 2000; spin = (spin + 37) % 40000)
+            {
+                WaitToReceiveQueue.Enqueue("drone", sent++);
+                Thread.SpinWait(spin);
+                WaitToReceiveQueue.Enqueue("drone", sent++);
+                var wait = Stopwatch.StartNew();
+                while (Volatile.Read(ref received) < sent && wait.ElapsedMilliseconds < 1000) { }
+                Assert.True(Volatile.Read(ref received) == sent, $"{received} of {sent} received");
+            }
+            reading = false;
+            WaitToReceiveQueue.Enqueue("drone", sent);
+            Assert.True(consumer.Wait(2000));
+            WaitToReceiveQueue.Remove("drone");
         }
 
         [Fact]

@@ -62,8 +62,6 @@ namespace CyteVik.CustomQueue
                 }
             }
             var obj = obstructQueue.Dequeue();
-            if (obstructQueue.Count <= 0)
-                obstructQueue.ChangeDequeueStatus(false);
             return obj;
         }
 
