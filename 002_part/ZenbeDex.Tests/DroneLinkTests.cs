@@ -187,4 +187,40 @@ namespace ZenbeDex.Tests
             }
         }
     }
+
+    public class UpgradeTests
+    {
+        [Fact]
+        public void OtaReadsVersionsAndTransferLeavesUpgradeViewModelRoomToCount()
+        {
+            var file = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "fc.bin");
+            System.IO.File.WriteAllText(file, "firmware");
+            var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var ota = new PythonProcess();
+            ota.RunProcessAsync(AppDomain.CurrentDomain.BaseDirectory + "gtrms_ota", "-i True", "", -1,
+                                (sender, e) => { if (!String.IsNullOrEmpty(e.Data)) lines.Enqueue(e.Data); }, true);
+            try
+            {
+                Assert.True(DroneLinkFixture.Wait(() => Process.GetProcessesByName("gtrms_ota").Any(), 10000));
+                Thread.Sleep(300);
+                ota.WriteLine("ota.read_version(\"FC\")");
+                ota.WriteLine("ota.read_version(\"RV\")");
+                ota.WriteLine("ota.upgrade(\"FC\", \"" + file.Replace(@"\", @"\\") + "\")");
+                Assert.True(DroneLinkFixture.Wait(() => lines.Contains("check success and upgrade"), 5000));
+                Assert.Equal(new[] { "FC#V1.0.0", "RV#V1.0.0" }, lines.Take(2));
+
+                // UpgradeViewModel's rule: a percent is read while the last one read is <= 80, then it counts on to 100
+                var progressValue = 0;
+                foreach (var line in lines.Where(l => l.Contains("file transferred")))
+                    if (progressValue <= 80)
+                        progressValue = CyteVik.Utils.RegexHelper.GetInteger(line);
+                Assert.InRange(progressValue, 81, 99);
+            }
+            finally
+            {
+                ota.StopProcess("gtrms_ota");
+                System.IO.File.Delete(file);
+            }
+        }
+    }
 }

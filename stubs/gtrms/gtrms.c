@@ -179,7 +179,7 @@ static void ota(const char *line)
         FILE *f = fopen(path, "rb");
         if (!f) { printf("upgrade failed: cannot read %s\n", path); return; }
         fclose(f);
-        for (int p = 20; p <= 100; p += 20) printf("file transferred %d%%\n", p);
+        for (int p = 10; p <= 100; p += 10) printf("file transferred %d%%\n", p);
         printf("check success and upgrade\n");
     } else if (*line) {
         printf("invalid: %s\n", line);
