@@ -45,7 +45,7 @@ function toolbox() {
   return {
     kind: 'categoryToolbox',
     contents: [
-      category('程序', 120, ['program_start', 'program_end', 'delay', 'log', 'show_message']),
+      category('程序', 120, ['program_start', 'program_end', 'delay', 'log', 'show_message', 'text']),
       category('基础飞行', 20, droneTypes(20)),
       category('速度与方向', 45, droneTypes(45)),
       category('运动', 65, droneTypes(65)),
@@ -133,6 +133,6 @@ function stopBlocks() {
 
 if (typeof document !== 'undefined' && document.getElementById('blocklyDiv')) {
   workspace = Blockly.inject('blocklyDiv', {
-    toolbox: toolbox(), theme: LightTheme, media: 'node_modules/blockly/media/', trashcan: true, zoom: { controls: true, wheel: true }
+    toolbox: toolbox(), theme: LightTheme, media: 'node_modules/blockly/media/', sounds: false, trashcan: true, zoom: { controls: true, wheel: true }
   });
 }

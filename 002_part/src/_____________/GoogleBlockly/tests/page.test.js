@@ -27,7 +27,8 @@ const PROGRAM = '<xml xmlns="https://developers.google.com/blockly/xml"><block t
       '<block type="controls_if"><value name="IF0"><block type="logic_compare"><field name="OP">GT</field>' +
       '<value name="A"><block type="read_alt"><field name="FLIGHT">f1</field></block></value>' + num(['B', 50]).replace('name="B"', 'name="B"') +
       '</block></value><statement name="DO0">' + drone('led_all_on', [['COLOR', '#FF0000']], []) + '</statement><next>' +
-      drone('flip', [['DIRECTION', 'front']], [], '<block type="program_end"></block>') +
+      drone('flip', [['DIRECTION', 'front']], [], '<block type="log"><value name="TEXT"><block type="text">' +
+        '<field name="TEXT">起飞完成</field></block></value><next><block type="program_end"></block></next></block>') +
       '</next></block>')) +
   '</next></block></xml>';
 
@@ -50,11 +51,12 @@ test('the new project XML opens, saves and replaces what was there', () => {
 test('a program yields the gtrms Python without the waitable argument', () => {
   openBlocks(PROGRAM);
   assert.strictEqual(workspaceToPythonCode(),
-    'start()\ntake_off(f1, 100)\nmove_front(f1, 50)\nif read_alt(f1) > 50:\n  light_on(f1, 0xFF0000)\nflip(f1, "front")\nend()\n');
+    'start()\ntake_off(f1, 100)\nmove_front(f1, 50)\nif read_alt(f1) > 50:\n  light_on(f1, 0xFF0000)\nflip(f1, "front")\nprint(\'起飞完成\')\nend()\n');
   assert.match(workspaceToJsCode(), /await CSharp\.take_off\("f1", 100\);/);
 });
 
-test('running it calls the CSharp methods in order with their arguments', async () => {
+test('running it calls the CSharp methods in order with their arguments, text from the toolbox included', async () => {
+  assert.ok(toolbox().contents[0].contents.some((b) => b.type === 'text'));
   openBlocks(PROGRAM);
   const calls = [];
   globalThis.CSharp = new Proxy({}, {
@@ -63,7 +65,7 @@ test('running it calls the CSharp methods in order with their arguments', async 
   await executeJavaScript(1);
   assert.deepStrictEqual(calls, [
     ['start'], ['take_off', 'f1', 100], ['move_dir', 'f1', 'front', 50], ['read_alt', 'f1'],
-    ['ledAllOn', 'f1', '#FF0000'], ['flip', 'f1', 'front'], ['stop']]);
+    ['ledAllOn', 'f1', '#FF0000'], ['flip', 'f1', 'front'], ['log', '起飞完成'], ['stop']]);
 });
 
 test('stopBlocks halts the run before the next block', async () => {
@@ -84,4 +86,14 @@ test('drone blocks offer the flights kept by addFlight and removeFlight', () => 
   assert.deepStrictEqual(flightOptions(), [['飞行器2', 'f2']]);
   removeFlight('飞行器2', 'f2');
   assert.deepStrictEqual(flightOptions(), [['无飞行器', 'f0']]);
+});
+
+test('the page injects Blockly without sounds, which a page opened from file:// may not fetch', () => {
+  let options;
+  const page = fs.readFileSync(path.join(__dirname, '..', 'page.js'), 'utf8');
+  vm.runInNewContext(page, {
+    Blockly: { ...Blockly, inject: (div, o) => { options = o; return new Blockly.Workspace(); } },
+    DRONE_BLOCKS, document: { getElementById: () => ({}) }
+  });
+  assert.strictEqual(options.sounds, false);
 });
