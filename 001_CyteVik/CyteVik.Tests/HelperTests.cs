@@ -56,6 +56,9 @@ namespace CyteVik.Tests
             CommonUtil.DeepCopyByReflect(source, ref dest);
             Assert.Equal("a", dest.Name);
             Assert.Same(source.Items, dest.Items);
+            var point = new System.Drawing.Point();
+            CommonUtil.DeepCopyByReflect(new System.Drawing.Point(3, 4), ref point);
+            Assert.Equal(new System.Drawing.Point(3, 4), point);
 
             var dic = new Dictionary<string, string> { { "red", "红色" }, { "blue", "蓝色" } };
             Assert.Equal("红色,蓝色", CommonUtil.ReplaceMultiple("red,blue", dic));

@@ -54,7 +54,7 @@ namespace CyteVik.CustomQueue
         /// <returns></returns>
         public static object DequeueByIndex(int index)
         {
-            if (index < 0 || _dicQueue.Count <= 0)
+            if (index < 0 || _dicQueue.Count <= index)
                 return null;
             ObstructQueue obstructQueue;
             lock ((_dicQueue as ICollection).SyncRoot)

@@ -10,11 +10,13 @@ namespace CyteVik
         /// </summary>
         public static void DeepCopyByReflect<T>(T source, ref T dest)
         {
+            object target = dest; // 值类型只装箱一次，写入同一个副本
             foreach (PropertyInfo pi in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (pi.CanRead && pi.CanWrite && pi.GetIndexParameters().Length == 0)
-                    pi.SetValue(dest, pi.GetValue(source));
+                    pi.SetValue(target, pi.GetValue(source));
             }
+            dest = (T)target;
         }
 
         /// <summary>

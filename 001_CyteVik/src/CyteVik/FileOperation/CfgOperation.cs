@@ -21,7 +21,7 @@ namespace CyteVik.FileOperation
                 string file = AppDomain.CurrentDomain.BaseDirectory + "config\\" + fileName + ".config";
                 ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap() { ExeConfigFilename = file };
                 config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
-                if (!config.HasFile)
+                if (!config.HasFile || config.AppSettings.Settings["DevicesIDList"] == null)
                 {
                     config.AppSettings.Settings.Add("DevicesIDList", string.Empty);
                     config.Save();
@@ -54,7 +54,7 @@ namespace CyteVik.FileOperation
                 string file = AppDomain.CurrentDomain.BaseDirectory + "config\\" + fileName + ".config";
                 ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap() { ExeConfigFilename = file };
                 config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
-                if (!config.HasFile)
+                if (!config.HasFile || config.AppSettings.Settings["DevicesIDList"] == null)
                 {
                     config.AppSettings.Settings.Add("DevicesIDList", devicesID);
                 }
