@@ -84,6 +84,28 @@ namespace ZenbeDex.Tests
             Assert.Equal(-2, await flight.Arm());
             Assert.Equal(-3, await pending);
             Assert.Equal(1, await flight.Arm());
+
+            // a call refused as busy leaves the waiting command's reply to that command
+            Gtrms_Interaction.WriteLine("arm(f9, True)");
+            var read = flight.Read_band();
+            Assert.True(DroneLinkFixture.Wait(() => !Gtrms_Interaction.CanWrite(), 2000));
+            Assert.Equal(-2, await flight.Arm());
+            Assert.Equal(1, await read);
+        }
+
+        [Fact]
+        public async Task HelperThatDiesMidCommandReleasesTheWaitAndItsSuccessorLearnsTheFlights()
+        {
+            Flight("192.168.1.2");
+            var before = Process.GetProcessesByName("gtrms_Interaction").Single();
+            var pending = Flight("192.168.1.9").Arm();
+            Assert.True(DroneLinkFixture.Wait(() => !Gtrms_Interaction.CanWrite(), 2000));
+            before.Kill();
+            Assert.True(pending.Wait(5000));
+            Assert.Equal(0, pending.Result);
+            Assert.True(DroneLinkFixture.Wait(() => Process.GetProcessesByName("gtrms_Interaction").Any(p => p.Id != before.Id), 10000));
+            Thread.Sleep(300);
+            Assert.Equal(1, await Flight("192.168.1.2").Land()); // named again to the new helper
         }
 
         [Fact]
@@ -106,6 +128,16 @@ namespace ZenbeDex.Tests
                 viewModel.FrontCommand.Execute("");
                 Assert.True(DroneLinkFixture.Wait(() => log.EndsWith("\n"), 5000));
                 Assert.Contains("move_dir(f1, \"front\", 0) -> 完成", log);
+
+                // text that is no number counts as an empty box
+                log = "";
+                viewModel.TakeoffFlightCommand.Execute("1O0");
+                Assert.True(DroneLinkFixture.Wait(() => log.EndsWith("\n"), 5000));
+                Assert.Contains("take_off(f1, 0) -> 完成", log);
+                log = "";
+                viewModel.SetHvelCommand.Execute(new object[] { "fast", "100" });
+                Assert.True(DroneLinkFixture.Wait(() => log.EndsWith("\n"), 5000));
+                Assert.Contains("set_h_vel(f1, 0, 100) -> 完成", log);
             }
             finally
             {
@@ -218,8 +250,67 @@ namespace ZenbeDex.Tests
             }
             finally
             {
+                ota.Close();
                 ota.StopProcess("gtrms_ota");
                 System.IO.File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void RunProcessAsyncStartsOnceUnwaitedKillsOnTimeoutAndStopsWhenStartFails()
+        {
+            var ota = AppDomain.CurrentDomain.BaseDirectory + "gtrms_ota";
+            var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            var unwaited = new PythonProcess();
+            var timed = new PythonProcess();
+            try
+            {
+                Assert.True(unwaited.RunProcessAsync(ota, "", "", -1, (sender, e) => { if (!String.IsNullOrEmpty(e.Data)) lines.Enqueue(e.Data); }, false).Wait(5000));
+                Assert.Single(Process.GetProcessesByName("gtrms_ota"));
+                unwaited.WriteLine("ota.read_version(\"FC\")");
+                Assert.True(DroneLinkFixture.Wait(() => lines.Contains("FC#V1.0.0"), 5000));
+                unwaited.StopProcess("gtrms_ota");
+                Assert.True(DroneLinkFixture.Wait(() => !Process.GetProcessesByName("gtrms_ota").Any(), 5000));
+
+                _ = timed.RunProcessAsync(ota, "", "", 300, null, true);
+                Thread.Sleep(2000);
+                Assert.InRange(Process.GetProcessesByName("gtrms_ota").Length, 1, 2);
+                timed.Close();
+
+                Assert.True(new PythonProcess().RunProcessAsync(ota + "_missing", "", "", -1, null, true).Wait(5000));
+            }
+            finally
+            {
+                timed.Close();
+                Thread.Sleep(500);
+                unwaited.StopProcess("gtrms_ota");
+            }
+        }
+    }
+
+    public class FlightClientTests
+    {
+        [Fact]
+        public void UpgradePortHandsOnWhatArrivedAndSeesThePeerClose()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, (int)EnumPorts.UpgradePort);
+            listener.Start();
+            var received = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
+            var client = new FlightClient();
+            client.ReceivedCallBack = data => { if (data != null) received.Enqueue(data); };
+            try
+            {
+                Assert.True(client.Connect("127.0.0.1", EnumPorts.UpgradePort));
+                using (var peer = listener.AcceptSocket())
+                    peer.Send(new byte[] { 1, 2, 3 });
+                Assert.True(DroneLinkFixture.Wait(() => received.Any(), 3000));
+                Assert.Equal(new byte[] { 1, 2, 3 }, received.First());
+                Assert.True(DroneLinkFixture.Wait(() => !client.IsRun && !client.Connected, 3000));
+            }
+            finally
+            {
+                client.Close();
+                listener.Stop();
             }
         }
     }

@@ -57,14 +57,14 @@ namespace ZenbeDex.Models
 
         public async static Task<int> WriteLineAsync(string pyCode) => await Task.Factory.StartNew(() =>
         {
+            if (!_writeEvent.WaitOne(0))
+            {
+                CyteVik.LogUtil.LogHelper.LogInfo("Gtrms_Interaction is busying");
+                return -2;
+            }
             try
             {
                 _curCmd = pyCode.Substring(0, pyCode.IndexOf("(")).Trim();
-                if (!_writeEvent.WaitOne(0))
-                {
-                    CyteVik.LogUtil.LogHelper.LogInfo("Gtrms_Interaction is busying");
-                    return -2;
-                }
                 if (_cmdProcess.StandardInput == null || !_cmdProcess.StandardInput.BaseStream.CanWrite)
                     return -2;
                 ReplyPayload = new ReplyPayload();
@@ -146,6 +146,8 @@ namespace ZenbeDex.Models
                     {
                         if (_cmdProcess != null)
                             _cmdProcess.Close();
+                        _flights.Clear();
+                        _writeEvent.Set();
                     }
                 }
             }, TaskCreationOptions.LongRunning);

@@ -13,7 +13,7 @@ namespace ZenbeDex
            .RegisterAttached("DialogResult", typeof(bool?), typeof(ViewOperation)
            , new PropertyMetadata(DialogResultChanged));
 
-        public static void SetDialogResult(DependencyObject obj, DependencyProperty value)
+        public static void SetDialogResult(DependencyObject obj, bool? value)
         {
             obj.SetValue(DialogResultProperty, value);
         }

@@ -266,18 +266,21 @@ namespace ZenbeDex.ViewModels
 
         private void RunCmd(string cmd, int timeout)
         {
-            if (!_writeEventSlim.Wait(0)) // 等待事件是否完成，并设置等待时间
+            lock (_writeEventSlim) // 版本查询与升级依次执行
             {
-                LogHelper.LogInfo("Gtrms_ota is busying");
-                _pythonProcess.StopProcess("gtrms_ota");
-                Task.Delay(500).Wait();
-                _writeEventSlim.Set();
-            }
-            _writeEventSlim.Reset();
-            _pythonProcess.WriteLine(cmd);
-            if (!_writeEventSlim.Wait(timeout))  // 等待事件是否完成，并设置等待时间
-            {
-                _writeEventSlim.Set();
+                if (!_writeEventSlim.Wait(0)) // 等待事件是否完成，并设置等待时间
+                {
+                    LogHelper.LogInfo("Gtrms_ota is busying");
+                    _pythonProcess.StopProcess("gtrms_ota");
+                    Task.Delay(500).Wait();
+                    _writeEventSlim.Set();
+                }
+                _writeEventSlim.Reset();
+                _pythonProcess.WriteLine(cmd);
+                if (!_writeEventSlim.Wait(timeout))  // 等待事件是否完成，并设置等待时间
+                {
+                    _writeEventSlim.Set();
+                }
             }
         }
 
@@ -356,7 +359,7 @@ namespace ZenbeDex.ViewModels
                             msgbox = "升级完成!";
                             timeout = 45000;
                         }
-                        int sleepTime = timeout / (100 - ProgressValue);
+                        int sleepTime = timeout / Math.Max(1, 100 - ProgressValue);
                         while (ProgressValue < 100)
                         {
                             Thread.Sleep(sleepTime);

@@ -190,7 +190,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         public void Takeoff(object obj)
         {
-            int h = Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int h);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Take_off), new object[] { h }, string.Format("{0}", h));
         }
 
@@ -215,7 +215,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         private void RotateYaw(object obj)
         {
-            int yaw = obj.ToString() == "" ? 0 : Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int yaw);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Yawed_base_nose), new object[] { yaw }, string.Format("{0}", yaw));
         }
 
@@ -224,7 +224,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         private void Front(object obj)
         {
-            int dis = obj.ToString() == "" ? 0 : Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int dis);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Move_dir), new object[] { "front", dis }, string.Format("\"front\", {0}", dis));
         }
 
@@ -233,7 +233,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         private void Back(object obj)
         {
-            int dis = obj.ToString() == "" ? 0 : Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int dis);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Move_dir), new object[] { "back", dis }, string.Format("\"back\", {0}", dis));
         }
 
@@ -242,7 +242,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         private void Left(object obj)
         {
-            int dis = obj.ToString() == "" ? 0 : Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int dis);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Move_dir), new object[] { "left", dis }, string.Format("\"left\", {0}", dis));
         }
 
@@ -251,7 +251,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         private void Right(object obj)
         {
-            int dis = obj.ToString() == "" ? 0 : Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int dis);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Move_dir), new object[] { "right", dis }, string.Format("\"right\", {0}", dis));
         }
 
@@ -260,7 +260,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         private void ArriveAlt(object obj)
         {
-            int h = obj.ToString() == "" ? 0 : Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int h);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Arrive_alt), new object[] { h }, string.Format("{0}", h));
         }
 
@@ -299,9 +299,9 @@ namespace ZenbeDex.ViewModels
         public async void SetHvel(object obj)
         {
             var param = obj as object[];
-            int v = Convert.ToInt32(string.IsNullOrEmpty(param[0].ToString()) ? 0 : param[0]);
+            int.TryParse(param?[0]?.ToString(), out int v);
 
-            int l = Convert.ToInt32(string.IsNullOrEmpty(param[1].ToString()) ? 0 : param[1]);
+            int.TryParse(param?[1]?.ToString(), out int l);
             if (l < 80 || l > 120)
             {
                 await ShowMessage("系数需大于等于80，小于等于120", "提示", IconTypes.Information, false, "RootDialog");
@@ -316,7 +316,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         public void SetVvel(object obj)
         {
-            int v = Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int v);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Set_v_vel), new object[] { v }, string.Format("{0}", v));
         }
 
@@ -325,7 +325,7 @@ namespace ZenbeDex.ViewModels
         /// </summary>
         public void SetAvel(object obj)
         {
-            int v = Convert.ToInt32(string.IsNullOrEmpty(obj.ToString()) ? 0 : obj);
+            int.TryParse(obj.ToString(), out int v);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Set_angular_vel), new object[] { v }, string.Format("{0}", v));
         }
 
@@ -335,7 +335,7 @@ namespace ZenbeDex.ViewModels
         public void Clamp(object sender, KeyEventArgs e)
         {
             TextBox tbox = sender as TextBox;
-            int b = Convert.ToInt32(tbox.Text);
+            int.TryParse(tbox.Text, out int b);
             AsyncCommand(nameof(GlobalProjectConfig.SelectedFlight.Clamp), new object[] { b }, string.Format("{0}", b));
         }
     }

@@ -53,6 +53,7 @@ namespace ZenbeDex.Models
             bool flag = false;
             try
             {
+                client?.Close();
                 client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 client.ReceiveTimeout = receiveTimeout;
                 client.SendTimeout = sendTimeout;
@@ -164,11 +165,13 @@ namespace ZenbeDex.Models
                         }
                         else
                         {
-                            LogHelper.LogInfo(ip + " Receive << " + BitConverter.ToString(_receiveCache.ToArray()));
-                            ReceivedCallBack(receiveBuffer);
+                            LogHelper.LogInfo(ip + " Receive << " + BitConverter.ToString(receiveBuffer, 0, len));
+                            ReceivedCallBack(receiveBuffer.Take(len).ToArray());
                             isReceive = true;
                         }
                     }
+                    else
+                        Close();
                 }
                 catch (SocketException x)
                 {

@@ -9,6 +9,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -163,7 +164,7 @@ namespace ZenbeDex.Models
                 namespaces.Add(string.Empty, "http://www.Project.com");
                 serializer.Serialize(writer, this, namespaces);
             }
-            SaveBlocks(ProjectPath);
+            Task.Run(() => SaveBlocks(ProjectPath)).GetAwaiter().GetResult();
         }
 
         public GlobalProjectConfig SaveProjectAs(string fileFullName)
@@ -176,7 +177,7 @@ namespace ZenbeDex.Models
             return newconfig;
         }
 
-        private async void SaveBlocks(string path)
+        private async Task SaveBlocks(string path)
         {
             Directory.CreateDirectory(path + "\\code");
             string blocks = await WebPage.BlocksToXml();

@@ -27,25 +27,31 @@ namespace ZenbeDex.Models
 
         public void StopProcess(string processname)
         {
-            try
+            foreach (var process in Process.GetProcessesByName(processname))
             {
-                foreach (var process in Process.GetProcessesByName(processname))
+                try
                 {
                     process.Kill();
                 }
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
 
+                }
             }
         }
 
         public void Close()
         {
             _isInit = false;
-            if (_myRunPro != null && _myRunPro.HandleCount > 0 && _myRunPro.HasExited == false)
+            try
             {
-                StopProcess(_myRunPro.ProcessName);
+                if (_myRunPro != null && _myRunPro.HandleCount > 0 && _myRunPro.HasExited == false)
+                {
+                    _myRunPro.Kill();
+                }
+            }
+            catch (InvalidOperationException)
+            {
             }
         }
 
@@ -104,16 +110,19 @@ namespace ZenbeDex.Models
                             _myRunPro.OutputDataReceived += receivedEventHandler;
                         _myRunPro.BeginOutputReadLine();
                         _myRunPro.BeginErrorReadLine();
-                        if (waitExit)
-                            _myRunPro.WaitForExit(timeoutms);
+                        if (!waitExit)
+                            break;
+                        if (!_myRunPro.WaitForExit(timeoutms))
+                            _myRunPro.Kill();
                     }
                     catch (Exception x)
                     {
                         LogHelper.LogError(x.ToString());
+                        break;
                     }
                     finally
                     {
-                        if (_myRunPro != null)
+                        if (_myRunPro != null && waitExit)
                             _myRunPro.Close();
                     }
                 }

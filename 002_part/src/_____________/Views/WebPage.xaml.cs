@@ -186,7 +186,7 @@ namespace ZenbeDex.Views
             if (chromeBrowser.CanExecuteJavascriptInMainFrame)
             {
                 var result = await chromeBrowser.GetBrowser().MainFrame.EvaluateScriptAsync("blocksToXml()");
-                return result.Result.ToString();
+                return result.Result?.ToString();
             }
             else
                 return "";

@@ -426,7 +426,7 @@ namespace ZenbeDex.ViewModels
                     return;
                 }
 
-                if (Project.FlightItems.Count(flight => flight.Ip == ip) <= 1)
+                if (!Project.FlightItems.Any(flight => flight.Ip == ip && flight != GlobalProjectConfig.SelectedFlight))
                 {
                     Project.FlightItems.Remove(GlobalProjectConfig.SelectedFlight);
                     Project.FlightItems.Add(new FlightModel(ip) { Name = "飞行器" + ip.Split('.').Last() });
@@ -654,9 +654,9 @@ namespace ZenbeDex.ViewModels
         {
             Task.Factory.StartNew(async () =>
             {
-                try
+                while (true)
                 {
-                    while (true)
+                    try
                     {
                         if (GlobalProjectConfig.MissionState != MissionState.Executing)
                         {
@@ -671,12 +671,12 @@ namespace ZenbeDex.ViewModels
                                 PythonCode = code;
                             }
                         }
-                        Thread.Sleep(500);
                     }
-                }
-                catch (Exception ex1)
-                {
-                    LogHelper.LogError(ex1.Message, ex1);
+                    catch (Exception ex1)
+                    {
+                        LogHelper.LogError(ex1.Message, ex1);
+                    }
+                    Thread.Sleep(500);
                 }
             }, TaskCreationOptions.LongRunning);
         }
@@ -700,8 +700,6 @@ namespace ZenbeDex.ViewModels
                 }
                 //任务执行的进程和线程发送关闭
                 Gtrms_Interaction.ReleasePython();
-
-                StopEnable = true;
             }
             catch (Exception ex)
             {
@@ -709,6 +707,7 @@ namespace ZenbeDex.ViewModels
             }
             finally
             {
+                StopEnable = true;
                 RunLogOutput(null, DateTime.Now.ToString("HH:mm:ss:fff") + " Stop\n");
             }
         }
@@ -786,8 +785,6 @@ namespace ZenbeDex.ViewModels
                 }
                 //任务执行的进程和线程发送关闭
                 Gtrms_Interaction.ReleasePython();
-
-                ForceStopEnable = true;
             }
             catch (Exception ex)
             {
@@ -795,6 +792,7 @@ namespace ZenbeDex.ViewModels
             }
             finally
             {
+                ForceStopEnable = true;
 
                 RunLogOutput(null, DateTime.Now.ToString("HH:mm:ss:fff") + " ForceStop\n");
             }
@@ -902,7 +900,7 @@ namespace ZenbeDex.ViewModels
                     {
                         RunLogs.Add(str);
                     }
-                    if (RunLogs.Count >= RunLogPageLines)
+                    if (RunLogs.Count > RunLogPageLines)
                     {
                         RunLogSkipLines++;
                     }
