@@ -275,7 +275,6 @@ namespace ZenbeDex.Tests
                 _ = timed.RunProcessAsync(ota, "", "", 300, null, true);
                 Thread.Sleep(2000);
                 Assert.InRange(Process.GetProcessesByName("gtrms_ota").Length, 1, 2);
-                timed.Close();
 
                 Assert.True(new PythonProcess().RunProcessAsync(ota + "_missing", "", "", -1, null, true).Wait(5000));
             }
