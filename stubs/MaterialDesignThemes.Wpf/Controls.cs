@@ -133,7 +133,7 @@ namespace MaterialDesignThemes.Wpf
     }
 
     /// <summary>
-    /// The icons ZenbeDex names, with the numbers its converter casts.
+    /// The icons ZenbeDex names (IconTypeToPackIconConverter).
     /// </summary>
     public enum PackIconKind
     {

@@ -16,21 +16,21 @@ namespace ZenbeDex.Converters
 
                 switch (type)
                 {
-                    case IconTypes.Information: return (PackIconKind)3946;
-                    case IconTypes.Question: return (PackIconKind)3706;
-                    case IconTypes.Check: return (PackIconKind)1668;
-                    case IconTypes.Error: return (PackIconKind)184;
-                    case IconTypes.AddFlight: return (PackIconKind)157;
-                    case IconTypes.EditFlight: return (PackIconKind)152;
-                    case IconTypes.RemoveFlight: return (PackIconKind)156;
-                    default: return (PackIconKind)4766;
+                    case IconTypes.Information: return PackIconKind.Information;
+                    case IconTypes.Question: return PackIconKind.HelpCircle;
+                    case IconTypes.Check: return PackIconKind.CheckCircle;
+                    case IconTypes.Error: return PackIconKind.AlertCircle;
+                    case IconTypes.AddFlight: return PackIconKind.AirplanePlus;
+                    case IconTypes.EditFlight: return PackIconKind.AirplaneEdit;
+                    case IconTypes.RemoveFlight: return PackIconKind.AirplaneRemove;
+                    default: return PackIconKind.Mood;
                 }
             }
             catch (Exception e)
             {
                 LogHelper.LogError(e.ToString());
             }
-            return (PackIconKind)4766;
+            return PackIconKind.Mood;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
