@@ -278,7 +278,7 @@ namespace ZenbeDex.Models
                         if (msgInfo is string)
                         {
                             string strInfo = msgInfo as string;
-                            if((msgInfo as string).Contains("activation is required"))
+                            if(strInfo.Contains("activation is required"))
                             {
                                 this.Activated = false;
                             }
@@ -692,7 +692,7 @@ namespace ZenbeDex.Models
             DateTime t = DateTime.Now;
             StringBuilder sb = new StringBuilder();
             sb.AppendLine($"{CodeName} = Flight(\"{this.Ip}\")");
-            sb.AppendLine($"payload1 = zigbeePayload(177, 1, flightPayload(state={rw}, param1={t.Year}, param2={t.Month}, param3={t.Day}))");
+            sb.AppendLine($"payload1 = zigbeePayload({RegisterAddress.Activate:D}, 1, flightPayload(state={rw}, param1={t.Year}, param2={t.Month}, param3={t.Day}))");
             sb.AppendLine($"client.send(zigbeePacket({CodeName}, payload1), waitable=False, funcInfo=\"activate({rw})\")");
             Send(sb.ToString());
         }

@@ -73,7 +73,7 @@ namespace ZenbeDex.ViewModels
                 if (!string.IsNullOrEmpty(codename))
                 {
                     var flight = Project.FlightItems.FirstOrDefault(item => item.CodeName == codename);
-                    result = ((System.Threading.Tasks.Task<int>)flight.GetType().GetMethod(methodname).Invoke(flight, parameters)).Result;
+                    result = ((Task<int>)flight.GetType().GetMethod(methodname).Invoke(flight, parameters)).Result;
                 }
 
                 if (printrunlog)

@@ -288,9 +288,9 @@ namespace ZenbeDex.ViewModels
                     SelectedTab = 0;
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                LogHelper.LogError(e1.Message, e1);
+                LogHelper.LogError(ex.Message, ex);
             }
         }
 
@@ -505,9 +505,9 @@ namespace ZenbeDex.ViewModels
                 Project = GlobalProjectConfig.NewProject(saveFileDialog.FileName);
                 ProjectVisib = Visibility.Visible;
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                LogHelper.LogError(ex1.ToString());
+                LogHelper.LogError(ex.ToString());
             }
 
         }
@@ -557,8 +557,8 @@ namespace ZenbeDex.ViewModels
                 saveFileDialog.Title = "另存为";
                 saveFileDialog.Filter = "Fii文件|*.torrodor";
                 saveFileDialog.RestoreDirectory = true;
-                var result2 = saveFileDialog.ShowDialog();
-                if (result2 == false)
+                var result = saveFileDialog.ShowDialog();
+                if (result == false)
                 {
                     return;
                 }
@@ -598,8 +598,8 @@ namespace ZenbeDex.ViewModels
                     Title = "打开",
                     Filter = "Fii文件|*.torrodor"
                 };
-                var result2 = openFileDialog.ShowDialog();
-                if (result2 == false)
+                var result = openFileDialog.ShowDialog();
+                if (result == false)
                 {
                     return;
                 }
@@ -672,9 +672,9 @@ namespace ZenbeDex.ViewModels
                             }
                         }
                     }
-                    catch (Exception ex1)
+                    catch (Exception ex)
                     {
-                        LogHelper.LogError(ex1.Message, ex1);
+                        LogHelper.LogError(ex.Message, ex);
                     }
                     Thread.Sleep(500);
                 }
@@ -744,7 +744,7 @@ namespace ZenbeDex.ViewModels
             try
             {
                 var path = AppDomain.CurrentDomain.BaseDirectory + "Images";
-                var info = Directory.CreateDirectory(path);
+                Directory.CreateDirectory(path);
                 ProcessStartInfo processStartInfo = new ProcessStartInfo
                 {
                     FileName = "explorer.exe",
@@ -825,10 +825,10 @@ namespace ZenbeDex.ViewModels
                 }
                 if (software_code.Any(code => code.Contains("flip(")))
                 {
-                    var flights2 = Project.FlightItems.Where(flight => flight.Connected && flight.Battery <= 35);
-                    if (flights2.Any())
+                    var lowBatteryFlights = Project.FlightItems.Where(flight => flight.Connected && flight.Battery <= 35);
+                    if (lowBatteryFlights.Any())
                     {
-                        throw new Exception(flights2.First().Name + "电池电量低于35%无法执行空翻运动");
+                        throw new Exception(lowBatteryFlights.First().Name + "电池电量低于35%无法执行空翻运动");
                     }
                 }
                 await CheckActivation();
@@ -987,7 +987,7 @@ namespace ZenbeDex.ViewModels
                     DataContext = network
                 };
                 var flag = (bool?)await DialogHost.Show(view, "RootDialog");
-                if (flag != null && (bool)flag)
+                if (flag == true)
                 {
                     await ShowMessage("网络已设置", "提示", IconTypes.Information, false, "RootDialog");
                 }

@@ -25,11 +25,11 @@ namespace ZenbeDex.ViewModels
             }
         }
 
-        private Models.FlightModel flight;
+        private FlightModel flight;
         /// <summary>
         /// 飞行器对象属性
         /// </summary>
-        public Models.FlightModel Flight
+        public FlightModel Flight
         {
             get { return flight; }
             set
