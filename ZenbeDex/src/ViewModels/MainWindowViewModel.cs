@@ -143,9 +143,9 @@ namespace ZenbeDex.ViewModels
 
         public Visibility ProjectVisib { get => projectVisib; set => SetProperty(ref projectVisib, value); }
 
-        private string assVersion;
+        private string assemblyVersion;
 
-        public string AssVersion { get => assVersion; set => SetProperty(ref assVersion, value); }
+        public string AssemblyVersion { get => assemblyVersion; set => SetProperty(ref assemblyVersion, value); }
 
         public ICommand AddFlightCommand => new AnotherCommandImplementation(AddFlight);
 
@@ -189,7 +189,7 @@ namespace ZenbeDex.ViewModels
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "tempPy");
                 var ver = Assembly.GetExecutingAssembly().GetName().Version;
                 string revise = ver.Revision == 0 ? "" : "." + ver.Revision.ToString();
-                AssVersion = $"V{ver.Major}.{ver.Minor}.{ver.Build}{revise}";
+                AssemblyVersion = $"V{ver.Major}.{ver.Minor}.{ver.Build}{revise}";
                 ModeItems = new ObservableCollection<ModeItem>
                 {
                     new ModeItem(){Name="编程模式",Link="/Views/WebPage.xaml" },
